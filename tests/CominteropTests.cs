@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class CominteropTests
+{
+	static readonly string[] Products = { "Chai", "Chang", "Aniseed Syrup", "Chef Anton's Cajun Seasoning", "Chef Anton's Gumbo Mix" };
+
+	[Fact]
+	public void J1_ListsEveryProductRow()
+	{
+		WebForm page = new WebForm();
+		string html = page.Get("/cominterop/WebForm1.aspx");
+		string grid = Regex.Match(html, "<table[^>]*id=\"DataGrid1\".*?</table>", RegexOptions.Singleline).Value;
+		Assert.Equal(Products.Length + 1, Regex.Matches(grid, "<tr>").Count);
+		foreach (string product in Products)
+			Assert.Contains("<td>" + product + "</td>", grid);
+		Assert.Contains("<td>21.3500</td>", grid);
+	}
+
+	[Fact]
+	public void J2_ExportsEveryRowToTheNamedFile_AndNothingWithoutAName()
+	{
+		string file = WebForm.Root("001_cominterop", "src", "j2-test.xls");
+		File.Delete(file);
+		WebForm page = new WebForm();
+		page.Get("/cominterop/WebForm1.aspx");
+		page.Post(new Dictionary<string, string> { { "xlfile", "j2-test.xls" }, { "export2excel", "Export" } });
+		string[] lines = File.ReadAllLines(file);
+		File.Delete(file);
+		Assert.Equal(Products.Length, lines.Length);
+		Assert.Equal("1\tChai\t1\t1\t10 boxes x 20 bags\t18.0000\t39\t0\t10\tFalse", lines[0]);
+		Assert.StartsWith("5\tChef Anton's Gumbo Mix\t", lines[4]);
+
+		int before = Directory.GetFiles(WebForm.Root("001_cominterop", "src")).Length;
+		page.Get("/cominterop/WebForm1.aspx");
+		page.Post(new Dictionary<string, string> { { "xlfile", "  " }, { "export2excel", "Export" } });
+		Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
+		Assert.Equal(before, Directory.GetFiles(WebForm.Root("001_cominterop", "src")).Length);
+	}
+}
