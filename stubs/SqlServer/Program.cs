@@ -19,7 +19,7 @@ static class Program
 		db.Open();
 		Database database = new Database(db);
 		foreach (string script in args)
-			database.Execute(File.ReadAllText(script), new Dictionary<string, object>());
+			database.Execute(File.ReadAllText(script), new Dictionary<string, object>(), out _);
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 1433);
 		listener.Start();
 		Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:1433");

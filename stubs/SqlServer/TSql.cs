@@ -61,12 +61,6 @@ class Database
 		return results;
 	}
 
-	public void Execute(string sql, Dictionary<string, object> parameters)
-	{
-		int recordsAffected;
-		Execute(sql, parameters, out recordsAffected);
-	}
-
 	private static readonly RegexOptions Options = RegexOptions.IgnoreCase;
 
 	// Rewrites the parts of the SQL outside its string literals.
