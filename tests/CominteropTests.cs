@@ -5,13 +5,14 @@ using Xunit;
 
 public class CominteropTests
 {
-	static readonly string[] Products = { "Chai", "Chang", "Aniseed Syrup", "Chef Anton's Cajun Seasoning", "Chef Anton's Gumbo Mix" };
+	static readonly string[] Products = { "Chai", "Chang", "Pâté chinois", "Chef Anton's Cajun Seasoning", "Chef Anton's Gumbo Mix" };
 
 	[Fact]
 	public void J1_ListsEveryProductRow()
 	{
 		WebForm page = new WebForm();
 		string html = page.Get("/cominterop/WebForm1.aspx");
+		Assert.Contains("<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">", html);
 		string grid = Regex.Match(html, "<table[^>]*id=\"DataGrid1\".*?</table>", RegexOptions.Singleline).Value;
 		Assert.Equal(Products.Length + 1, Regex.Matches(grid, "<tr>").Count);
 		foreach (string product in Products)
@@ -28,9 +29,12 @@ public class CominteropTests
 		page.Get("/cominterop/WebForm1.aspx");
 		page.Post(new Dictionary<string, string> { { "xlfile", "j2-test.xls" }, { "export2excel", "Export" } });
 		string[] lines = File.ReadAllLines(file);
+		byte[] bytes = File.ReadAllBytes(file);
 		File.Delete(file);
+		Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes[..3]);
 		Assert.Equal(Products.Length, lines.Length);
 		Assert.Equal("1\tChai\t1\t1\t10 boxes x 20 bags\t18.0000\t39\t0\t10\tFalse", lines[0]);
+		Assert.StartsWith("3\tPâté chinois\t25\t6\t", lines[2]);
 		Assert.StartsWith("5\tChef Anton's Gumbo Mix\t", lines[4]);
 
 		int before = Directory.GetFiles(WebForm.Root("001_cominterop", "src")).Length;

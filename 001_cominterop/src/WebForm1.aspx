@@ -3,6 +3,7 @@
 <html>
 	<head>
 		<title>WebForm1</title>
+		<meta http-equiv="Content-Type" content="text/html; charset=utf-8">
 	</head>
 	<body>
 		<form id="Form1" method="post" runat="server">

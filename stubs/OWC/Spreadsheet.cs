@@ -1,6 +1,6 @@
 // Stand-in for Office Web Components (a Windows COM library that can't be had here):
 // a spreadsheet with the members WebForm1 calls. Export writes the cells that were set,
-// row by row, as tab-separated text, which Excel opens.
+// row by row, as tab-separated UTF-8 text with a byte-order mark, which Excel opens.
 namespace OWC
 {
 	using System.Collections.Generic;
@@ -32,7 +32,7 @@ namespace OWC
 
 		public void Export(string Filename, SheetExportActionEnum Action)
 		{
-			using (StreamWriter writer = new StreamWriter(Filename))
+			using (StreamWriter writer = new StreamWriter(Filename, false, new System.Text.UTF8Encoding(true)))
 			{
 				for (int row = 1; row <= cells.LastRow; row++)
 				{
