@@ -118,6 +118,20 @@ public class GgTests
 	}
 
 	[Fact]
+	public void J5_ImpossibleDateFailsTheSave_AndChangesNothing()
+	{
+		WebForm page = new WebForm();
+		page.Get(Page + "?id=3");
+		Assert.Equal("12/10/2026", page.Value("txtToDate_Text1"));
+		page.Post(new Dictionary<string, string> { { "__EVENTTARGET", "lnkSave" }, { "txtCaption", "Drill moved" }, { "txtToDate$Text1", "13/45/2026" } });
+		Assert.StartsWith("記錄修改失敗! 原因: Conversion failed when converting date and/or time from character string.", page.Span("lblMsg"));
+
+		page.Get(Page + "?id=3");
+		Assert.Equal("Fire drill", page.Value("txtCaption"));
+		Assert.Equal("12/10/2026", page.Value("txtToDate_Text1"));
+	}
+
+	[Fact]
 	public void J6_DeletesRecordN()
 	{
 		WebForm page = new WebForm();

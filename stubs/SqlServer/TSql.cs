@@ -1,8 +1,10 @@
 // Part of the SQL Server stand-in: runs T-SQL on the SQLite database, after turning the T-SQL forms
 // that this project's own SQL uses into SQLite's: getdate(), convert(varchar(8),x,112), left(x,n),
 // + joining strings, delete T without FROM, and int identity(1,1). Nothing else is rewritten.
+// Its datetime columns take what SQL Server would convert to a date, and nothing else.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
@@ -14,13 +16,62 @@ class ResultSet
 	public List<object[]> Rows = new List<object[]>();
 }
 
+// An error that SQL Server itself would give, with its number.
+class SqlServerError : Exception
+{
+	public readonly int Number;
+
+	public SqlServerError(int number, string message) : base(message)
+	{
+		Number = number;
+	}
+}
+
 class Database
 {
 	private readonly SqliteConnection connection;
 
+	const string ConversionFailed = "Conversion failed when converting date and/or time from character string.";
+
 	public Database(SqliteConnection connection)
 	{
 		this.connection = connection;
+		connection.CreateFunction<object, object>("to_datetime", ToDateTime);
+	}
+
+	// What SQL Server does with a value written to a datetime column: text that it reads as a date
+	// (M/d/yyyy as us_english reads it, or ISO yyyy-mm-dd) is stored as that date; other text fails.
+	private static object ToDateTime(object value)
+	{
+		DateTime date;
+		if (!(value is string))
+			return value;
+		if (!DateTime.TryParse((string)value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+			throw new Exception(ConversionFailed);
+		return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+	}
+
+	// Converts the rows of every datetime column, and has a trigger convert what is written to them
+	// from now on, so that a value that can't be converted fails its statement and changes nothing.
+	public void ConvertDateTimeColumns()
+	{
+		Dictionary<string, List<string>> tables = new Dictionary<string, List<string>>();
+		int recordsAffected;
+		foreach (object[] row in Execute("select m.name, p.name from sqlite_master m join pragma_table_info(m.name) p " +
+			"where m.type = 'table' and lower(p.type) = 'datetime'", new Dictionary<string, object>(), out recordsAffected)[0].Rows)
+		{
+			if (!tables.ContainsKey((string)row[0]))
+				tables[(string)row[0]] = new List<string>();
+			tables[(string)row[0]].Add(row[1] + " = to_datetime(" + row[1] + ")");
+		}
+		foreach (KeyValuePair<string, List<string>> table in tables)
+		{
+			string convert = "update " + table.Key + " set " + string.Join(", ", table.Value);
+			Execute(convert + ";" +
+				"create trigger " + table.Key + "_insert_datetime after insert on " + table.Key + " begin " + convert + " where rowid = new.rowid; end;" +
+				"create trigger " + table.Key + "_update_datetime after update on " + table.Key + " begin " + convert + " where rowid = new.rowid; end;",
+				new Dictionary<string, object>(), out recordsAffected);
+		}
 	}
 
 	// Runs the batch; returns its result sets and the count of rows that it changed (-1 for none).
@@ -29,33 +80,40 @@ class Database
 		List<ResultSet> results = new List<ResultSet>();
 		lock (this)
 		{
-			using (SqliteCommand command = new SqliteCommand(ToSqlite(sql), connection))
+			try
 			{
-				foreach (KeyValuePair<string, object> parameter in parameters)
-					command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
-				using (SqliteDataReader reader = command.ExecuteReader())
+				using (SqliteCommand command = new SqliteCommand(ToSqlite(sql), connection))
 				{
-					do
+					foreach (KeyValuePair<string, object> parameter in parameters)
+						command.Parameters.AddWithValue(parameter.Key, parameter.Value ?? DBNull.Value);
+					using (SqliteDataReader reader = command.ExecuteReader())
 					{
-						if (reader.FieldCount == 0)
-							continue;
-						ResultSet result = new ResultSet();
-						for (int i = 0; i < reader.FieldCount; i++)
+						do
 						{
-							result.Names.Add(reader.GetName(i));
-							result.DeclaredTypes.Add(reader.GetDataTypeName(i));
+							if (reader.FieldCount == 0)
+								continue;
+							ResultSet result = new ResultSet();
+							for (int i = 0; i < reader.FieldCount; i++)
+							{
+								result.Names.Add(reader.GetName(i));
+								result.DeclaredTypes.Add(reader.GetDataTypeName(i));
+							}
+							while (reader.Read())
+							{
+								object[] row = new object[reader.FieldCount];
+								reader.GetValues(row);
+								result.Rows.Add(row);
+							}
+							results.Add(result);
 						}
-						while (reader.Read())
-						{
-							object[] row = new object[reader.FieldCount];
-							reader.GetValues(row);
-							result.Rows.Add(row);
-						}
-						results.Add(result);
+						while (reader.NextResult());
+						recordsAffected = reader.RecordsAffected;
 					}
-					while (reader.NextResult());
-					recordsAffected = reader.RecordsAffected;
 				}
+			}
+			catch (SqliteException e) when (e.Message.Contains(ConversionFailed))
+			{
+				throw new SqlServerError(241, ConversionFailed);
 			}
 		}
 		return results;

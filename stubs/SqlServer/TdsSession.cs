@@ -196,7 +196,7 @@ class TdsSession
 		}
 		catch (Exception e)
 		{
-			w.Bytes(Error(e.Message));
+			w.Bytes(Error(e.Message, e is SqlServerError ? ((SqlServerError)e).Number : 50000));
 			w.Bytes(Done(done, 0x02, -1));
 		}
 		if (inProcedure)
@@ -349,10 +349,10 @@ class TdsSession
 		return w.ToArray();
 	}
 
-	private static byte[] Error(string text)
+	private static byte[] Error(string text, int number = 50000)
 	{
 		Writer body = new Writer();
-		body.Int(50000);	// number
+		body.Int(number);
 		body.Byte(1);	// state
 		body.Byte(16);	// class: an error the user can correct
 		body.UShort(text.Length);
