@@ -55,21 +55,15 @@ class Database
 	// from now on, so that a value that can't be converted fails its statement and changes nothing.
 	public void ConvertDateTimeColumns()
 	{
-		Dictionary<string, List<string>> tables = new Dictionary<string, List<string>>();
 		int recordsAffected;
-		foreach (object[] row in Execute("select m.name, p.name from sqlite_master m join pragma_table_info(m.name) p " +
-			"where m.type = 'table' and lower(p.type) = 'datetime'", new Dictionary<string, object>(), out recordsAffected)[0].Rows)
+		foreach (object[] table in Execute("select m.name, group_concat(p.name || ' = to_datetime(' || p.name || ')', ', ') " +
+			"from sqlite_master m join pragma_table_info(m.name) p where m.type = 'table' and lower(p.type) = 'datetime' group by m.name",
+			new Dictionary<string, object>(), out recordsAffected)[0].Rows)
 		{
-			if (!tables.ContainsKey((string)row[0]))
-				tables[(string)row[0]] = new List<string>();
-			tables[(string)row[0]].Add(row[1] + " = to_datetime(" + row[1] + ")");
-		}
-		foreach (KeyValuePair<string, List<string>> table in tables)
-		{
-			string convert = "update " + table.Key + " set " + string.Join(", ", table.Value);
+			string convert = "update " + table[0] + " set " + table[1];
 			Execute(convert + ";" +
-				"create trigger " + table.Key + "_insert_datetime after insert on " + table.Key + " begin " + convert + " where rowid = new.rowid; end;" +
-				"create trigger " + table.Key + "_update_datetime after update on " + table.Key + " begin " + convert + " where rowid = new.rowid; end;",
+				"create trigger " + table[0] + "_insert_datetime after insert on " + table[0] + " begin " + convert + " where rowid = new.rowid; end;" +
+				"create trigger " + table[0] + "_update_datetime after update on " + table[0] + " begin " + convert + " where rowid = new.rowid; end;",
 				new Dictionary<string, object>(), out recordsAffected);
 		}
 	}
