@@ -37,6 +37,16 @@ public class CominteropTests
 		Assert.StartsWith("3\tPâté chinois\t25\t6\t", lines[2]);
 		Assert.StartsWith("5\tChef Anton's Gumbo Mix\t", lines[4]);
 
+		// the export is always an Excel file, never a page or a setting of the site
+		string served = WebForm.Root("001_cominterop", "src", "j2-test.aspx");
+		page.Get("/cominterop/WebForm1.aspx");
+		page.Post(new Dictionary<string, string> { { "xlfile", "j2-test.aspx" }, { "export2excel", "Export" } });
+		bool written = File.Exists(served);
+		File.Delete(served);
+		Assert.False(written);
+		Assert.Equal(lines, File.ReadAllLines(file));
+		File.Delete(file);
+
 		int before = Directory.GetFiles(WebForm.Root("001_cominterop", "src")).Length;
 		page.Get("/cominterop/WebForm1.aspx");
 		page.Post(new Dictionary<string, string> { { "xlfile", "  " }, { "export2excel", "Export" } });

@@ -54,7 +54,7 @@ namespace cominterop
 
 			dr.Close() ; 
 			cnn.Close() ; 
-			excelSheet.ActiveSheet.Export( Server.MapPath(".")+"\\" +Path.GetFileName(xlfile.Text),OWC.SheetExportActionEnum.ssExportActionNone) ;
+			excelSheet.ActiveSheet.Export( Server.MapPath(".")+"\\" +Path.ChangeExtension(Path.GetFileName(xlfile.Text),".xls"),OWC.SheetExportActionEnum.ssExportActionNone) ;
 
 			
 		}
