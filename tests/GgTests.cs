@@ -35,6 +35,16 @@ public class GgTests
 		return new Dictionary<string, string> { { "__EVENTTARGET", "lnkSave" }, { "txtCaption", caption }, { "txtUploader", uploader }, { "txtMemo", "memo" } };
 	}
 
+	// Pages that close their connections leave one pooled connection a site; a page that leaves
+	// its connection open makes the pool open another one for the next page.
+	static void AssertOneConnectionPerSite()
+	{
+		new WebForm().Get("/cominterop/WebForm1.aspx");
+		new WebForm().Get(Page + "?id=1");
+		int open = File.ReadAllLines("/proc/net/tcp").Count(line => Regex.IsMatch(line, "^\\s*\\d+: 0100007F:0599 \\S+ 01 "));
+		Assert.Equal(2, open);
+	}
+
 	[Fact]
 	public void J3_NewRecordFormDefaults()
 	{
@@ -115,16 +125,27 @@ public class GgTests
 		Assert.Equal("Party moved", page.Value("txtCaption"));
 		Assert.Equal("1/5/2027", page.Value("txtToDate_Text1"));
 		Assert.Equal("admin", page.Value("txtUploader"));
+		AssertOneConnectionPerSite();
 	}
 
 	[Fact]
-	public void J5_ImpossibleDateFailsTheSave_AndChangesNothing()
+	public void J4_J5_ImpossibleDateFailsTheSave_AndKeepsTheDialogOpen()
 	{
 		WebForm page = new WebForm();
+		page.Get(Page);
+		Dictionary<string, string> record = NewRecord("Drill", "tester");
+		record["txtToDate$Text1"] = "13/45/2026";
+		page.Post(record, "txtPicture$txtFile", "drill.gif", Gif);
+		Assert.StartsWith("記錄新增失敗! 原因: Conversion failed", page.Span("lblMsg"));
+		Assert.DoesNotContain("成功﹗\");", page.Html);
+		Assert.DoesNotContain(ReturnScript, page.Html);
+
 		page.Get(Page + "?id=3");
 		Assert.Equal("12/10/2026", page.Value("txtToDate_Text1"));
 		page.Post(new Dictionary<string, string> { { "__EVENTTARGET", "lnkSave" }, { "txtCaption", "Drill moved" }, { "txtToDate$Text1", "13/45/2026" } });
 		Assert.StartsWith("記錄修改失敗! 原因: Conversion failed when converting date and/or time from character string.", page.Span("lblMsg"));
+		Assert.DoesNotContain("成功﹗\");", page.Html);
+		Assert.DoesNotContain(ReturnScript, page.Html);
 
 		page.Get(Page + "?id=3");
 		Assert.Equal("Fire drill", page.Value("txtCaption"));
@@ -143,6 +164,7 @@ public class GgTests
 
 		page.Get(Page + "?id=2");
 		Assert.Equal(System.Net.HttpStatusCode.InternalServerError, page.Status);
+		AssertOneConnectionPerSite();
 	}
 
 	[Fact]
@@ -166,6 +188,7 @@ public class GgTests
 		string saved = Uploads().Except(before).Single();
 		Assert.Matches("^" + DateTime.Now.ToString("yyyyMMdd") + "\\d\\d\\.jpg$", saved);
 		File.Delete(Path.Combine(UploadPath(), saved));
+		AssertOneConnectionPerSite();
 	}
 
 	[Fact]

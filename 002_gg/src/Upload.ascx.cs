@@ -112,6 +112,7 @@ namespace gg
 				myCmd.CommandText="select convert(varchar(8),getdate(),112)+'01'";
 				cnameStr=myCmd.ExecuteScalar().ToString();
 			}
+			SqlConn.Close();
 			cnameStr+=strSuffix.ToLower();
 			return cnameStr;
 		}

@@ -121,6 +121,7 @@ using System.Web.UI.HtmlControls;
 			cmd.SelectCommand.Parameters.Add(new SqlParameter("@ID",strID));
 			DataSet ds=new DataSet();
 			cmd.Fill(ds);
+			SqlConn.Close();
 			return ds.Tables[0].Rows[0];
 		}
 		private string CheckDataIsOk()
@@ -163,6 +164,10 @@ using System.Web.UI.HtmlControls;
 				this.lblMsg.Text= "記錄"+strAction+"失敗! 原因: " + e1.Message;
 				return false;
 			}
+			finally
+			{
+				SqlConn.Close();
+			}
 		}
 		#endregion
 
@@ -192,6 +197,10 @@ using System.Web.UI.HtmlControls;
 			{
 				this.lblMsg.Text="記錄刪除錯誤﹐原因﹕"+e1.Message;
 			}
+			finally
+			{
+				SqlConn.Close();
+			}
 		}
 		private void lnkSave_Click(object sender, System.EventArgs e)
 		{
@@ -220,7 +229,8 @@ using System.Web.UI.HtmlControls;
 						new SqlParameter("@ToDate",this.txtToDate.GetDate),
 						new SqlParameter("@Memo",this.txtMemo.Text.ToString())
 					};
-					RecOper(strCmd,"新增",insParams);
+					if (!RecOper(strCmd,"新增",insParams))
+						return;
 					JScript.Alert("記錄新增成功﹗");
 				}
 				else
@@ -243,7 +253,8 @@ using System.Web.UI.HtmlControls;
 						new SqlParameter("@Memo",this.txtMemo.Text.ToString()),
 						new SqlParameter("@ID",this.txtID.Text.ToString())
 					};
-					RecOper(strCmd,"修改",updParams);
+					if (!RecOper(strCmd,"修改",updParams))
+						return;
 					JScript.Alert("記錄修改成功﹗");
 				}
 				this.Exit_proc();
