@@ -8,7 +8,7 @@ public class CominteropTests
 	static readonly string[] Products = { "Chai", "Chang", "Pâté chinois", "Chef Anton's Cajun Seasoning", "Chef Anton's Gumbo Mix" };
 
 	[Fact]
-	public void J1_ListsEveryProductRow()
+	public void ListsEveryProductRow()
 	{
 		WebForm page = new WebForm();
 		string html = page.Get("/cominterop/WebForm1.aspx");
@@ -21,13 +21,13 @@ public class CominteropTests
 	}
 
 	[Fact]
-	public void J2_ExportsEveryRowToTheNamedFile_AndNothingWithoutAName()
+	public void ExportsEveryRowToTheNamedFile_AndNothingWithoutAName()
 	{
-		string file = WebForm.Root("001_cominterop", "src", "j2-test.xls");
+		string file = WebForm.Root("001_cominterop", "src", "export-test.xls");
 		File.Delete(file);
 		WebForm page = new WebForm();
 		page.Get("/cominterop/WebForm1.aspx");
-		page.Post(new Dictionary<string, string> { { "xlfile", "j2-test.xls" }, { "export2excel", "Export" } });
+		page.Post(new Dictionary<string, string> { { "xlfile", "export-test.xls" }, { "export2excel", "Export" } });
 		string[] lines = File.ReadAllLines(file);
 		byte[] bytes = File.ReadAllBytes(file);
 		File.Delete(file);
@@ -38,9 +38,9 @@ public class CominteropTests
 		Assert.StartsWith("5\tChef Anton's Gumbo Mix\t", lines[4]);
 
 		// the export is always an Excel file, never a page or a setting of the site
-		string served = WebForm.Root("001_cominterop", "src", "j2-test.aspx");
+		string served = WebForm.Root("001_cominterop", "src", "export-test.aspx");
 		page.Get("/cominterop/WebForm1.aspx");
-		page.Post(new Dictionary<string, string> { { "xlfile", "j2-test.aspx" }, { "export2excel", "Export" } });
+		page.Post(new Dictionary<string, string> { { "xlfile", "export-test.aspx" }, { "export2excel", "Export" } });
 		bool written = File.Exists(served);
 		File.Delete(served);
 		Assert.False(written);

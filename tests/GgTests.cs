@@ -46,7 +46,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J3_NewRecordFormDefaults()
+	public void NewRecordFormDefaults()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page);
@@ -59,7 +59,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J4_SavesPictureAsDayNumber_AndInsertsTheRow()
+	public void SavesPictureAsDayNumber_AndInsertsTheRow()
 	{
 		string today = DateTime.Now.ToString("yyyyMMdd");
 		WebForm page = new WebForm();
@@ -77,7 +77,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J4_EmptyFieldsAlertEachError_AndSaveNothing()
+	public void EmptyFieldsAlertEachError_AndSaveNothing()
 	{
 		string[] before = Uploads();
 		WebForm page = new WebForm();
@@ -89,7 +89,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J4_MissingOrWrongPictureShowsUploadMessage_AndSavesNothing()
+	public void MissingOrWrongPictureShowsUploadMessage_AndSavesNothing()
 	{
 		string[] before = Uploads();
 		WebForm page = new WebForm();
@@ -106,7 +106,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J5_ShowsRecordN_AndSaveUpdatesIt()
+	public void ShowsRecordN_AndSaveUpdatesIt()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page + "?id=1");
@@ -129,7 +129,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J4_J5_ImpossibleDateFailsTheSave_AndKeepsTheDialogOpen()
+	public void ImpossibleDateFailsTheSave_AndKeepsTheDialogOpen()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page);
@@ -153,7 +153,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J6_DeletesRecordN()
+	public void DeletesRecordN()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page + "?id=2");
@@ -168,7 +168,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J7_QuitReturnsToTheOpener()
+	public void QuitReturnsToTheOpener()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page);
@@ -178,7 +178,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J8_UploadButtonSavesThePicture()
+	public void UploadButtonSavesThePicture()
 	{
 		string[] before = Uploads();
 		WebForm page = new WebForm();
@@ -192,7 +192,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J9_DateBoxOpensThePickerAndTakesItsDate()
+	public void DateBoxOpensThePickerAndTakesItsDate()
 	{
 		WebForm page = new WebForm();
 		page.Get(Page);
@@ -205,7 +205,7 @@ public class GgTests
 	}
 
 	[Fact]
-	public void J10_DialogFramesLocalPagesOnly()
+	public void DialogFramesLocalPagesOnly()
 	{
 		WebForm page = new WebForm();
 		page.Get("/gg/windialog.aspx?pageUrl=winOpreator.aspx%3Fid%3D1");

@@ -3,7 +3,7 @@ using Xunit;
 public class MelteDorTests
 {
 	[Fact]
-	public void J11_UpdateIdValuesHandsTheAppIdsToTheEngine()
+	public void UpdateIdValuesHandsTheAppIdsToTheEngine()
 	{
 		MelteDor.Resource.UpdateIdValues();
 		Assert.Equal(2131034112, Engine.Resource.Animation.abc_fade_in);
