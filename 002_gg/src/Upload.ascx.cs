@@ -94,7 +94,7 @@ namespace gg
 			}
 			catch(Exception  e1)
 			{
-				lblMsg.Text="\"" + shtFileName+"\" 文件上傳不成功!\n錯誤:"+e1.Message.ToString();
+				lblMsg.Text="\"" + shtFileName+"\" 文件上傳不成功!\n錯誤:"+e1.Message;
 				return false;
 			}
 		}

@@ -131,11 +131,11 @@ using System.Web.UI.HtmlControls;
 				ErrorMsg+="標題不能為空! \\n";
 			if (txtUploader.Text=="")
 				ErrorMsg+="上傳者不能為空! \\n";
-			if (txtUploadDate.GetDate.ToString()=="")
+			if (txtUploadDate.GetDate=="")
 				ErrorMsg+="上傳日期不能為空! \\n";
-			if (txtFromDate.GetDate.ToString()=="")
+			if (txtFromDate.GetDate=="")
 				ErrorMsg+="開始顯示日期不能為空! \\n";
-			if (txtToDate.GetDate.ToString()=="")
+			if (txtToDate.GetDate=="")
 				ErrorMsg+="最后顯示日期不能為空! \\n";
 			return ErrorMsg;
 		}
@@ -221,13 +221,13 @@ using System.Web.UI.HtmlControls;
 					SqlParameter[] insParams=new SqlParameter[]
 					{
 						new SqlParameter("@UploadDate",this.txtUploadDate.GetDate),
-						new SqlParameter("@Caption",this.txtCaption.Text.ToString()),
-						new SqlParameter("@Uploader",this.txtUploader.Text.ToString()),
+						new SqlParameter("@Caption",this.txtCaption.Text),
+						new SqlParameter("@Uploader",this.txtUploader.Text),
 						new SqlParameter("@Picture",this.txtPicture.GetFile),
 						new SqlParameter("@FileName",this.txtPicture.GetSaveFile),
 						new SqlParameter("@FromDate",this.txtFromDate.GetDate),
 						new SqlParameter("@ToDate",this.txtToDate.GetDate),
-						new SqlParameter("@Memo",this.txtMemo.Text.ToString())
+						new SqlParameter("@Memo",this.txtMemo.Text)
 					};
 					if (!RecOper(strCmd,"新增",insParams))
 						return;
@@ -247,11 +247,11 @@ using System.Web.UI.HtmlControls;
 					{
 						new SqlParameter("@UploadDate",this.txtUploadDate.GetDate),
 						new SqlParameter("@Caption",this.txtCaption.Text),
-						new SqlParameter("@Uploader",this.txtUploader.Text.ToString()),
+						new SqlParameter("@Uploader",this.txtUploader.Text),
 						new SqlParameter("@FromDate",this.txtFromDate.GetDate),
 						new SqlParameter("@ToDate",this.txtToDate.GetDate),
-						new SqlParameter("@Memo",this.txtMemo.Text.ToString()),
-						new SqlParameter("@ID",this.txtID.Text.ToString())
+						new SqlParameter("@Memo",this.txtMemo.Text),
+						new SqlParameter("@ID",this.txtID.Text)
 					};
 					if (!RecOper(strCmd,"修改",updParams))
 						return;

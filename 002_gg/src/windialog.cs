@@ -29,7 +29,7 @@ using System.Web.UI.HtmlControls;
 		{
 			if (!IsPostBack)
 			{
-				pageUrl=Request.Params["pageUrl"].ToString();
+				pageUrl=Request.Params["pageUrl"];
 				if (!IsLocalUrl(pageUrl))
 					pageUrl="";
 				this.DataBind();
